@@ -16,8 +16,8 @@ namespace _1CInterface
         SyvoFen.CWLogging log = new SyvoFen.CWLogging();
 
         /// <summary>
-        /// These counts are set only after a successful query. A failed call clears the matching
-        /// result table but leaves the old count in place.
+        /// These counts are set after a successful query. A failed call clears the matching
+        /// result table and sets its count back to 0.
         /// </summary>
         Int32 TLBReturn = 0;
         Int32 StatementReturn = 0;
@@ -281,12 +281,13 @@ namespace _1CInterface
                 // The previous result is released before the new query, so a failed call leaves no
                 // result table behind.
                 resComanySub = null;
+                SubReturn = 0;
                 GC.Collect();
                 Type t = null;
                 String COMName = "";
                 if (Discovery1CVersion(ref COMName))
                 {
-                    t = Type.GetTypeFromProgID(COMName);
+                    t = GetTypeFromProgID(COMName);
                 }
                 if (t == null)
                 {
@@ -355,12 +356,13 @@ namespace _1CInterface
             try
             {
                 resCompanies = null;
+                CompReturn = 0;
                 GC.Collect();
                 Type t = null;
                 String COMName = "";
                 if (Discovery1CVersion(ref COMName))
                 {
-                    t = Type.GetTypeFromProgID(COMName);
+                    t = GetTypeFromProgID(COMName);
                 }
                 if (t == null)
                 {
@@ -425,12 +427,13 @@ namespace _1CInterface
             try
             {
                 resTLB = null;
+                TLBReturn = 0;
                 GC.Collect();
                 Type t = null;
                 String COMName = "";
                 if (Discovery1CVersion(ref COMName))
                 {
-                    t = Type.GetTypeFromProgID(COMName);
+                    t = GetTypeFromProgID(COMName);
                 }
                 if (t == null)
                 {
@@ -510,6 +513,7 @@ namespace _1CInterface
             try
             {
                 resStatement = null;
+                StatementReturn = 0;
                 GC.Collect();
                 Type t = null;
                 String COMName = "";
@@ -523,7 +527,7 @@ namespace _1CInterface
 
                 if (Discovery1CVersion(ref COMName))
                 {
-                    t = Type.GetTypeFromProgID(COMName);
+                    t = GetTypeFromProgID(COMName);
                 }
                 if (t == null)
                 {
@@ -689,11 +693,11 @@ namespace _1CInterface
             // ProgID check. The query methods return false in that case instead.
             if (Discovery1CVersion(ref COMName))
             {
-                t = Type.GetTypeFromProgID(COMName);
+                t = GetTypeFromProgID(COMName);
             }
             else
             {
-                t = Type.GetTypeFromProgID("V82.COMConnector");
+                t = GetTypeFromProgID("V82.COMConnector");
             }
             if (t == null)
             {
@@ -767,9 +771,7 @@ namespace _1CInterface
             try
             {
                 query = COMConn.NewObject("Query");
-                // The creation check tests COMConn, not query, so a null query object is reported
-                // as success.
-                if (COMConn == null)
+                if (query == null)
                 {
                     msg = "Enterprise 1C query creation failure";
                     Error = true;
@@ -882,6 +884,31 @@ namespace _1CInterface
         }
 
         /// <summary>
+        /// Resolves a ProgID through the COM registry; where there is none, takes a loaded class
+        /// whose ProgId attribute carries that ProgID, as COM registration would.
+        /// </summary>
+        private static Type GetTypeFromProgID(string progID)
+        {
+            Type t = Type.GetTypeFromProgID(progID);
+            if (t != null)
+            {
+                return t;
+            }
+            foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (Type c in a.GetTypes())
+                {
+                    ProgIdAttribute p = (ProgIdAttribute)Attribute.GetCustomAttribute(c, typeof(ProgIdAttribute));
+                    if (c.IsClass && p != null && p.Value == progID)
+                    {
+                        return c;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Probes ProgIDs "V82.COMConnector" upward and returns the first that resolves. The first
         /// probe is repeated by the loop's first pass, so the loop tries V82 through V91. On
         /// success COMName holds the ProgID that resolved; on failure COMName is left unchanged and
@@ -893,14 +920,14 @@ namespace _1CInterface
             Int32 count = 0;
             Int32 Version = 82;
             String CNN = String.Format("V{0}.COMConnector", Version);
-            t = Type.GetTypeFromProgID(CNN);
+            t = GetTypeFromProgID(CNN);
 
             // The loop runs at most 10 times. The ProgID is built before Version is incremented,
             // so pass n tries V(81+n); for example the third pass tries V84.
             while (t == null && count < 10)
             {
                 CNN = String.Format("V{0}.COMConnector", Version);
-                t = Type.GetTypeFromProgID(CNN);
+                t = GetTypeFromProgID(CNN);
                 count++;
                 Version++;
             }
