@@ -38,16 +38,16 @@ namespace OpenXmlTools.Common
             {
                 switch (color)
                 {
-                    case ThemeColorValues.Accent1: return clrSchemeMapping.Accent1.Value;
-                    case ThemeColorValues.Accent2: return clrSchemeMapping.Accent2.Value;
-                    case ThemeColorValues.Accent3: return clrSchemeMapping.Accent3.Value;
-                    case ThemeColorValues.Accent4: return clrSchemeMapping.Accent4.Value;
-                    case ThemeColorValues.Accent5: return clrSchemeMapping.Accent5.Value;
-                    case ThemeColorValues.Accent6: return clrSchemeMapping.Accent6.Value;
-                    case ThemeColorValues.Dark1: return clrSchemeMapping.Text1.Value;
-                    case ThemeColorValues.Dark2: return clrSchemeMapping.Text2.Value;
-                    case ThemeColorValues.Light1: return clrSchemeMapping.Background1.Value;
-                    case ThemeColorValues.Light2: return clrSchemeMapping.Background2.Value;
+                    case ThemeColorValues.Accent1: return (ThemeColorValues) clrSchemeMapping.Accent1.Value;
+                    case ThemeColorValues.Accent2: return (ThemeColorValues) clrSchemeMapping.Accent2.Value;
+                    case ThemeColorValues.Accent3: return (ThemeColorValues) clrSchemeMapping.Accent3.Value;
+                    case ThemeColorValues.Accent4: return (ThemeColorValues) clrSchemeMapping.Accent4.Value;
+                    case ThemeColorValues.Accent5: return (ThemeColorValues) clrSchemeMapping.Accent5.Value;
+                    case ThemeColorValues.Accent6: return (ThemeColorValues) clrSchemeMapping.Accent6.Value;
+                    case ThemeColorValues.Dark1: return (ThemeColorValues) clrSchemeMapping.Text1.Value;
+                    case ThemeColorValues.Dark2: return (ThemeColorValues) clrSchemeMapping.Text2.Value;
+                    case ThemeColorValues.Light1: return (ThemeColorValues) clrSchemeMapping.Background1.Value;
+                    case ThemeColorValues.Light2: return (ThemeColorValues) clrSchemeMapping.Background2.Value;
                 }
             } catch (Exception) { }
             return color;
