@@ -98,6 +98,10 @@ namespace OpenXmlTools
                         indexToken = ConvertFormula(xformula, formula, copiedRange, i + 1, fname);
                         cvInvocation.Add(indexToken.Expression);
                         i = indexToken.Index;
+                        if (priority)
+                        {
+                            break;
+                        }
                     }
                     else if (excelToken.Type == ExcelFormulaTokenType.OperatorInfix)
                     {
