@@ -61,6 +61,66 @@ namespace OpenXmlTools
 		private const int CurrencyPatternPrefixSpace = 2;
 		private const int CurrencyPatternSuffixSpace = 3;
 
+		/// <summary>
+		/// Reads a Cell, which must carry a CellReference. Shared strings and styles are resolved
+		/// through the common part, so they must be loaded first. A shared formula's master is
+		/// registered there, and a later cell sharing it points at it.
+		/// </summary>
+		public CellWrapperImpl(OpenXmlElement cell, CommonPart cp)
+			: base(cp)
+		{
+			if (cell == null || cell.GetType() != typeof(Cell))
+				throw new ArgumentException("Argument must be non-null Cell");
+			var c = (Cell) cell;
+			Utils.ReferenceToIndex(c.CellReference.Value, out mRow, out mCol);
+			if (c.DataType != null)
+			{
+				mHasType = true;
+				mType = c.DataType.Value;
+			}
+			if (c.StyleIndex != null)
+			{
+				mHasStyle = true;
+				mStyleIndex = (int) c.StyleIndex.Value;
+			}
+			// A shared string cell holds the item's index as its value.
+			if (mHasType && mType == CellValues.SharedString)
+			{
+				if (c.CellValue != null)
+					mRichString = mCommon.Strings.GetString(Convert.ToInt32(c.CellValue.Text));
+			}
+			else if (mHasType && mType == CellValues.InlineString)
+			{
+				if (c.InlineString != null)
+					mRichString = new RichStringImpl(c.InlineString, mCommon);
+			}
+			else if (c.CellValue != null)
+				mRichString = new RichStringImpl(c.CellValue, mCommon);
+
+			mSharedFormulaIndex = -1;
+			CellFormula f = c.CellFormula;
+			if (f != null)
+			{
+				if (f.FormulaType != null && f.FormulaType.Value == CellFormulaValues.Shared && f.SharedIndex != null)
+				{
+					// The master carries the text; the other cells of the group are empty.
+					mSharedFormulaIndex = (int) f.SharedIndex.Value;
+					if (f.Text != "")
+					{
+						mRawFormula = new XFormula(f.Text, mRow, mCol);
+						mCommon.SharedFormula.Add(mSharedFormulaIndex, mRawFormula);
+					}
+					else if (mCommon.SharedFormula.Get(mSharedFormulaIndex) != null)
+						mRawFormula = new XFormula(mCommon.SharedFormula.Get(mSharedFormulaIndex), mRow, mCol);
+				}
+				else
+					mRawFormula = new XFormula(f.Text, mRow, mCol);
+			}
+			mMergeSize = 1;
+			mCachedType = new CacheMarker<int>();
+			mCacheIsNumber = new CacheMarker<bool>();
+		}
+
         /// <summary>
         /// The style sheet is looked up again on every access. Nothing here is cached.
         /// </summary>

@@ -28,4 +28,11 @@ namespace OpenXmlTools
         string Text { get; }
         RichRunPr Properties { get; }
     }
+
+    // formatting of one rich text run; nothing is read from it yet
+    [ComVisible(true)]
+    [Guid("5D098480-C37D-43E9-8B2A-62FC22616EF6")]
+    public interface RichRunPr
+    {
+    }
 }

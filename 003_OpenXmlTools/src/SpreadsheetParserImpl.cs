@@ -52,8 +52,7 @@ namespace OpenXmlTools
         }
 
         /// <summary>
-        /// Always returns true, even when loading fails; callers learn of a failure only through
-        /// ErrorMessage and a null Data.
+        /// Returns false when loading fails; ErrorMessage then tells why.
         /// </summary>
         public bool Parse(IStream xml_stream, string file_worksheet,
             string range, string row_notation, string col_notation)
@@ -93,6 +92,7 @@ namespace OpenXmlTools
             catch (Exception  e)
             {
                 mError = e.Message;
+                retval = false;
             }
             return retval;
         }
