@@ -22,7 +22,7 @@ namespace OfficeApi
             object missvalue = false;
             object missvalue2 = true;
             object filenameParameter = file;
-            Microsoft.Office.Interop.Word.Application ap = (Microsoft.Office.Interop.Word.Application)System.Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+            Microsoft.Office.Interop.Word.Application ap = (Microsoft.Office.Interop.Word.Application)System.Activator.CreateInstance(GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
             ap.Visible = false;
             ap.DisplayAlerts = Word.WdAlertLevel.wdAlertsNone;
             // Add-ins are unloaded and auto macros disabled before any document opens, so no
@@ -160,6 +160,22 @@ namespace OfficeApi
         public int RemoveAll(string file)
         {
             return (removeWordContents(file));
+        }
+
+        /// <summary>
+        /// Finds the COM class registered under the CLSID; where there is no COM registry, a loaded
+        /// class whose [Guid] is that CLSID.
+        /// </summary>
+        private static Type GetTypeFromCLSID(Guid clsid)
+        {
+            Type type = Type.GetTypeFromCLSID(clsid);
+            if (type != null)
+                return type;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (Type candidate in assembly.GetTypes())
+                    if (candidate.IsClass && candidate.GetCustomAttribute<GuidAttribute>()?.Value is string guid && new Guid(guid) == clsid)
+                        return candidate;
+            return null;
         }
 
     }
