@@ -190,8 +190,7 @@ namespace OpenXmlTools
         /// </summary>
         private List<OpenXmlElementWrapper> elements = new List<OpenXmlElementWrapper>();
         /// <summary>
-        /// Never filled by the code shown, so GetType(i) throws ArgumentOutOfRangeException for any
-        /// i in range of Count.
+        /// The type name of each entry of elements, at the same index.
         /// </summary>
         private List<string> types = new List<string>();
 	    private CommonPart common = new CommonPart();
@@ -223,8 +222,7 @@ namespace OpenXmlTools
             if (e.GetType() != typeof(Paragraph))
             {
                 // Marks the chunk's first paragraph and stores its length, e.g. three paragraphs
-                // then a table gives index 0 with count 3. A chunk still open at the end of the
-                // body is never closed by the code shown.
+                // then a table gives index 0 with count 3.
                 if (mChunkFirstParaIndex >= 0 && mChunkParaCount > 0) {
                     ((ParaWrapperImpl)elements[mChunkFirstParaIndex]).SetChunkBegin().SetChunkParaCount(mChunkParaCount);
                 }
@@ -235,11 +233,13 @@ namespace OpenXmlTools
             {
                 mHasTable = true;
                 this.elements.Add(new TableWrapperImpl(e, common));
+                this.types.Add(ContentElement.TYPE_TABLE);
                 return;
             }
             if (e.GetType() == typeof(Paragraph))
             {
                 this.elements.Add(new ParaWrapperImpl(e, common, null));
+                this.types.Add(ContentElement.TYPE_PARA);
                 // Only the first paragraph of a chunk records its index; later ones only raise the
                 // count.
                 if (mChunkFirstParaIndex == -1) mChunkFirstParaIndex = elements.Count - 1;
@@ -321,6 +321,10 @@ namespace OpenXmlTools
                 foreach (OpenXmlElement el in body)
                 {
                     Add(el);
+                }
+                // A body without sectPr ends on a paragraph, whose chunk Add left open.
+                if (mChunkFirstParaIndex >= 0 && mChunkParaCount > 0) {
+                    ((ParaWrapperImpl)elements[mChunkFirstParaIndex]).SetChunkBegin().SetChunkParaCount(mChunkParaCount);
                 }
             } 
             catch (System.Exception e)
