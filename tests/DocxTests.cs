@@ -60,11 +60,12 @@ public class DocxTests
             + "<w:r><w:t>Boxed</w:t></w:r></w:p>"
             + "<w:tbl><w:tblPr><w:tblStyle w:val=\"Grid\"/><w:tblW w:w=\"5000\" w:type=\"dxa\"/><w:tblLook w:val=\"0020\"/></w:tblPr>"
             + "<w:tblGrid><w:gridCol w:w=\"2000\"/><w:gridCol w:w=\"3000\"/></w:tblGrid>"
-            + "<w:tr><w:trPr><w:cnfStyle w:val=\"100000000000\"/></w:trPr>" + Cell("Head") + Cell("B") + "</w:tr>"
+            + "<w:tr><w:trPr><w:cnfStyle w:val=\"100000000000\"/></w:trPr>" + Cell("Head", "<w:tcPr><w:cnfStyle w:val=\"000000001000\"/></w:tcPr>") + Cell("B") + "</w:tr>"
             + "<w:tr>" + Cell("Total", "<w:tcPr><w:tcW w:w=\"5000\" w:type=\"dxa\"/><w:gridSpan w:val=\"2\"/></w:tcPr>") + "</w:tr></w:tbl>"
             + "<w:p/><w:p/>",
             "<w:style w:type=\"table\" w:styleId=\"Grid\"><w:tblPr><w:tblBorders><w:top w:val=\"single\" w:sz=\"4\"/></w:tblBorders></w:tblPr>"
-            + "<w:tblStylePr w:type=\"firstRow\"><w:rPr><w:b/></w:rPr></w:tblStylePr></w:style>",
+            + "<w:tblStylePr w:type=\"firstRow\"><w:rPr><w:b/></w:rPr></w:tblStylePr>"
+            + "<w:tblStylePr w:type=\"nwCell\"><w:rPr><w:i/></w:rPr></w:tblStylePr></w:style>",
             "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"3\"/><w:numFmt w:val=\"decimal\"/>"
             + "<w:pPr><w:ind w:left=\"720\" w:hanging=\"360\"/></w:pPr></w:lvl></w:abstractNum>"
             + "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>");
@@ -117,9 +118,12 @@ public class DocxTests
         Assert.Equal(2, total.Properties.Span);
         Assert.Equal(25000, total.Properties.Width);
         Assert.Equal("Total", total.GetPara(0).GetRun(0).Text);
-        // The style's first-row formatting reaches the marked row only.
+        // The style's first-row formatting reaches the marked row only, its top-left cell's
+        // formatting the marked cell only.
         Assert.True(table.GetCell(0, 0).GetPara(0).GetRun(0).Properties.Bold);
         Assert.False(total.GetPara(0).GetRun(0).Properties.Bold);
+        Assert.True(table.GetCell(0, 0).GetPara(0).GetRun(0).Properties.Italic);
+        Assert.False(table.GetCell(0, 1).GetPara(0).GetRun(0).Properties.Italic);
         parser.Close();
     }
 
@@ -152,18 +156,45 @@ public class DocxTests
     }
 
     [Fact]
+    public void ParagraphsTakeNestedRunsStyleNumberingAndTabOverrides()
+    {
+        byte[] docx = Doc(
+            "<w:p><w:pPr><w:pStyle w:val=\"List\"/><w:tabs><w:tab w:val=\"center\" w:pos=\"9000\"/>"
+            + "<w:tab w:val=\"clear\" w:pos=\"1000\"/></w:tabs></w:pPr><w:r><w:t>a</w:t></w:r>"
+            + "<w:hyperlink w:anchor=\"x\"><w:r><w:t>b</w:t></w:r></w:hyperlink>"
+            + "<w:ins w:id=\"1\" w:author=\"A\"><w:r><w:t>c</w:t></w:r></w:ins></w:p>",
+            "<w:style w:type=\"paragraph\" w:styleId=\"List\"><w:pPr><w:numPr><w:numId w:val=\"1\"/></w:numPr>"
+            + "<w:tabs><w:tab w:val=\"left\" w:pos=\"1000\"/><w:tab w:val=\"right\" w:pos=\"9000\"/></w:tabs></w:pPr></w:style>",
+            "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"3\"/><w:numFmt w:val=\"decimal\"/>"
+            + "<w:pPr><w:ind w:left=\"720\" w:hanging=\"360\"/></w:pPr></w:lvl></w:abstractNum>"
+            + "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>");
+        var p = (ParaWrapper) Parse(docx).GetElement(0);
+
+        // Runs inside the hyperlink and the insertion count as the paragraph's.
+        Assert.Equal(new[] { "a", "b", "c" }, new[] { p.GetRun(0).Text, p.GetRun(1).Text, p.GetRun(2).Text });
+        // The style's numbering, without a level element, is level 0 of list 1.
+        Assert.Equal((1, 0, 3, 3600), (p.NumId, p.NumLvl, p.NumberingLevel.Start, p.Properties.IndentLeft));
+        // The direct tabs replace or clear the style's at the same position.
+        Assert.Equal(1, p.Properties.TabsCount);
+        Assert.Equal(2, p.Properties.GetTab(0).Justification);
+    }
+
+    [Fact]
     public void ThemeColoursWinOverHexAndTakeTheirTint()
     {
         byte[] docx = Doc(
             "<w:p><w:pPr><w:pBdr><w:left w:val=\"single\" w:sz=\"8\" w:themeColor=\"accent1\"/></w:pBdr></w:pPr>"
             + "<w:r><w:rPr><w:color w:val=\"000000\" w:themeColor=\"accent1\" w:themeTint=\"99\"/></w:rPr><w:t>a</w:t></w:r>"
-            + "<w:r><w:rPr><w:color w:val=\"000000\" w:themeColor=\"background1\"/></w:rPr><w:t>b</w:t></w:r></w:p>");
+            + "<w:r><w:rPr><w:color w:val=\"000000\" w:themeColor=\"background1\"/></w:rPr><w:t>b</w:t></w:r>"
+            + "<w:r><w:rPr><w:color w:val=\"000000\" w:themeColor=\"text1\" w:themeTint=\"80\"/></w:rPr><w:t>c</w:t></w:r></w:p>");
         var parser = Parse(docx);
         var p = (ParaWrapper) parser.GetElement(0);
         // accent1 4F81BD lightened by 40%, as Word shows it (95B3D7).
         Assert.Equal(0xD7B395, p.GetRun(0).Properties.FontColor);
         // background1 goes through the settings' mapping to light1.
         Assert.Equal(0xFFFFFF, p.GetRun(1).Properties.FontColor);
+        // A grey keeps its lightness: dark1 000000 at tint 80 is 7F7F7F.
+        Assert.Equal(0x7F7F7F, p.GetRun(2).Properties.FontColor);
         Assert.Equal(0xBD814F, p.Properties.BorderLeft.Color);
         parser.Close();
     }

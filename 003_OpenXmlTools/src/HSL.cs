@@ -76,7 +76,7 @@ namespace OpenXmlTools
             // With zero saturation, the grey level equals the lightness.
             if (mS == 0)
             {
-                nB = nG = nR = mL; // achromatic
+                nB = nG = nR = mL * 255; // achromatic
             }
             else
             {

@@ -136,8 +136,10 @@ namespace OpenXmlTools
 			foreach(OpenXmlElement oe in tabs){
 				if (oe.GetType() == typeof (TabStop)) {
 					TabWrapperImpl t = new TabWrapperImpl(oe, mCommon);
-					// Tab stops with a negative justification are dropped, so TabsCount can be
-					// lower than the number of tab stops in the XML.
+					// A tab stop replaces one at the same position from an earlier source. Cleared
+					// ones (negative justification) only remove it, so TabsCount can be lower than
+					// the number of tab stops in the XML.
+					mTabs.RemoveAll(x => x.Position == t.Position);
 					if (t.Justification >= 0) {
 						mTabs.Add(t);
 					}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 using OpenXmlTools.Common;
@@ -82,6 +83,10 @@ namespace OpenXmlTools
 					mParaStyleId = pPr.ParagraphStyleId.Val.InnerText;
 					mParaProperties.AddParaProperties(mParaStyleId);
 				}
+				// Without numbering of its own, the paragraph takes what the styles give.
+				if (numPr == null) {
+					numPr = mParaProperties.NumberingProperties;
+				}
 				// Numbering level properties go after the paragraph style but before direct
 				// properties, so direct indents still win.
 				if (NumberingLevel != null) {
@@ -133,8 +138,10 @@ namespace OpenXmlTools
 
 		private void ProcessXml()
 		{
-			foreach (OpenXmlElement t in para) {
-				if (t.GetType() == typeof(Run)) {
+			// Runs inside hyperlinks, fields or tracked insertions belong to the paragraph too;
+			// those of a paragraph nested in it, such as a text box's, do not.
+			foreach (OpenXmlElement t in para.Descendants()) {
+				if (t.GetType() == typeof(Run) && t.Ancestors<Paragraph>().First() == para) {
 					runs.Add(new RunWrapperImpl(t, mCommon, this));
 				}
 			}
@@ -171,7 +178,7 @@ namespace OpenXmlTools
 					// retried on every call.
 					if (numberingLevel == null) {
 						numberingLevel =
-							Common.Numbering.GetNumberingLevel(numPr.NumberingId.Val.Value, numPr.NumberingLevelReference.Val.Value);
+							Common.Numbering.GetNumberingLevel(numPr.NumberingId.Val.Value, NumLvl);
 					}
 				} catch (Exception){}
 				return numberingLevel;
@@ -179,12 +186,13 @@ namespace OpenXmlTools
 		}
 
 		public int NumId {
-			// Throws if the numbering element is present but lacks an id or level value.
+			// Throws if the numbering element is present but lacks an id value.
 			get{ if (numPr == null) return -1; return numPr.NumberingId.Val.Value;}
 		}
 
 		public int NumLvl {
-			get{ if (numPr == null) return -1; return numPr.NumberingLevelReference.Val.Value;}
+			// A numbering element without a level element means level 0.
+			get{ if (numPr == null) return -1; return numPr.NumberingLevelReference != null ? numPr.NumberingLevelReference.Val.Value : 0;}
 		}
 	}
 }

@@ -291,6 +291,8 @@ namespace OpenXmlTools
             bool ok = true;
             try 
             {
+                // A stream and package left open by an earlier Parse are released first.
+                Close();
                 byte [] converted;
                 System.Runtime.InteropServices.ComTypes.STATSTG mstatstg;
                 xml_stream.Stat(out mstatstg, 0);
@@ -379,10 +381,10 @@ namespace OpenXmlTools
 		public static readonly int CNF_BAND2VERT	= 0x40;
 		public static readonly int CNF_BAND1HORZ	= 0x20;
 		public static readonly int CNF_BAND2HORZ	= 0x10;
-		public static readonly int CNF_NORTHEAST	= 0x8;
-		public static readonly int CNF_NORTHWEST	= 0x4;
-		public static readonly int CNF_SOUTHEAST	= 0x2;
-		public static readonly int CNF_SOUTHWEST	= 0x1;
+		public static readonly int CNF_NORTHEAST	= 0x4;
+		public static readonly int CNF_NORTHWEST	= 0x8;
+		public static readonly int CNF_SOUTHEAST	= 0x1;
+		public static readonly int CNF_SOUTHWEST	= 0x2;
 
         public int Mask
         { get { return mMask; } }
