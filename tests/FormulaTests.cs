@@ -29,9 +29,13 @@ public class FormulaTests
     /// </summary>
     static string Convert(string formula, RangeData copiedRange)
     {
+        return Convert(new XFormula(formula, copiedRange.StartRow, copiedRange.StartCol), copiedRange);
+    }
+
+    static string Convert(XFormula cell, RangeData copiedRange)
+    {
         Type type = typeof(XFormula).Assembly.GetType("OpenXmlTools.FormulaConverter");
         object converter = type.GetMethod("getInstance").Invoke(null, null);
-        var cell = new XFormula(formula, copiedRange.StartRow, copiedRange.StartCol);
         return (string)type.GetMethod("ConvertFormula", new[] { typeof(XFormula), typeof(RangeData) })
             .Invoke(converter, BindingFlags.DoNotWrapExceptions, null, new object[] { cell, copiedRange }, null);
     }
@@ -76,14 +80,19 @@ public class FormulaTests
     public void RebasesReferencesOntoACopyStartingAtB2()
     {
         Assert.Equal("(SUM(A1..B2)) + C3", Convert("SUM(B2:C3)+D4", new RangeData(2, 2, 4, 4)));
+        // Absolute parts move with the copy too.
+        Assert.Equal("A1 + B2 + A1", Convert("$B2+C$3+$B$2", new RangeData(2, 2, 4, 4)));
+        // B2 shares B1's formula, so B1's A1 is its A2, which lies in the copy.
+        Assert.Equal("A1", Convert(new XFormula(new XFormula("A1", 1, 2), 2, 2), new RangeData(2, 1, 3, 3)));
     }
 
     [Theory]
-    [InlineData("Sheet2!B2", "FormulaNotSupportedException")]
-    [InlineData("A1", "FormulaReferenceOutOfRangeException")]
-    public void RefusesSheetReferencesAndReferencesOutsideTheCopy(string formula, string exception)
+    [InlineData("Sheet2!B2", 2, "FormulaNotSupportedException")]
+    [InlineData("A1", 2, "FormulaReferenceOutOfRangeException")]
+    [InlineData("D5", 1, "FormulaReferenceOutOfRangeException")]
+    public void RefusesSheetReferencesAndReferencesOutsideTheCopy(string formula, int start, string exception)
     {
-        Exception e = Assert.ThrowsAny<Exception>(() => Convert(formula, new RangeData(2, 2, 4, 4)));
+        Exception e = Assert.ThrowsAny<Exception>(() => Convert(formula, new RangeData(start, start, 4, 4)));
         Assert.Equal(exception, e.GetType().Name);
     }
 }

@@ -47,14 +47,14 @@ public class XlsxTests
         byte[] book = Book(
             "<row r=\"1\"><c r=\"A1\"><v>99</v></c></row>"
             + "<row r=\"2\"><c r=\"A2\" t=\"s\" s=\"4\"><v>1</v></c><c r=\"C2\" t=\"inlineStr\"><is><t>Inline</t></is></c></row>"
-            + "<row r=\"3\"><c r=\"A3\" s=\"1\"><v>45000</v></c><c r=\"B3\" s=\"2\"><v>0.25</v></c><c r=\"C3\" s=\"3\"><v>-1234.5</v></c></row>"
-            + "<row r=\"4\"><c r=\"A4\"><v>1</v></c><c r=\"B4\"><v>2</v></c><c r=\"C4\"><f t=\"shared\" ref=\"C4:C5\" si=\"0\">A4+B4</f><v>3</v></c></row>"
+            + "<row r=\"3\"><c r=\"A3\" s=\"1\" t=\"n\"><v>45000</v></c><c r=\"B3\" s=\"2\"><v>0.25</v></c><c r=\"C3\" s=\"3\"><v>-1234.5</v></c></row>"
+            + "<row r=\"4\"><c r=\"A4\" s=\"5\"><v>1</v></c><c r=\"B4\"><v>2</v></c><c r=\"C4\"><f t=\"shared\" ref=\"C4:C5\" si=\"0\">A4+B4</f><v>3</v></c></row>"
             + "<row r=\"5\"><c r=\"A5\"><v>3</v></c><c r=\"B5\"><v>4</v></c><c r=\"C5\"><f t=\"shared\" si=\"0\"/><v>7</v></c></row>",
             "<mergeCells count=\"1\"><mergeCell ref=\"A2:B2\"/></mergeCells>",
             "<numFmt numFmtId=\"164\" formatCode=\"&quot;$&quot;#,##0.0;(&quot;$&quot;#,##0.0)\"/>",
             "<font><b/><sz val=\"10\"/><name val=\"Arial\"/></font>",
             "<xf numFmtId=\"14\" fontId=\"0\"/><xf numFmtId=\"10\" fontId=\"0\"/><xf numFmtId=\"164\" fontId=\"1\"/>"
-            + "<xf numFmtId=\"0\" fontId=\"0\"><alignment horizontal=\"center\"/></xf>",
+            + "<xf numFmtId=\"0\" fontId=\"0\"><alignment horizontal=\"center\"/></xf><xf numFmtId=\"3\" fontId=\"0\"/>",
             "Other", "Title");
         ExcelData data = Parse(book, "R2C1:R5C3");
 
@@ -65,8 +65,10 @@ public class XlsxTests
         Assert.Equal((1, "Title", 2, 2), (title.CellType, title.PlainText, title.Span, title.HorizontalAlignment));
         Assert.Equal((1, "Inline", 1), (data.GetCell(0, 2).CellType, data.GetCell(0, 2).PlainText, data.GetCell(0, 2).Span));
 
+        // t="n", the type's default, leaves the date format to decide.
         CellWrapper date = data.GetCell(1, 0);
         Assert.Equal((2, "44939"), (date.CellType, date.DateValue));
+        Assert.Equal(0, data.GetCell(2, 0).Precision);
         CellWrapper percent = data.GetCell(1, 1);
         Assert.Equal((0, "25", "%"), (percent.CellType, percent.PercentageValue, percent.GetUnit()));
         CellWrapper currency = data.GetCell(1, 2);

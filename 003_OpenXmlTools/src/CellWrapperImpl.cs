@@ -42,8 +42,9 @@ namespace OpenXmlTools
 		private const int SectionZero = 2;
 		private const int SectionText = 3;
 		/// <summary>
-		/// A format has all four sections only when SectionsCount equals this. Zero and text
-		/// formats fall back to the positive section otherwise.
+		/// A format has all four sections only when SectionsCount equals this. The text format
+		/// falls back to the positive section otherwise, and the zero format does when there are
+		/// fewer than three sections.
 		/// </summary>
 		private const int SectionCount = 4;
 
@@ -168,7 +169,7 @@ namespace OpenXmlTools
 		}
 		public bool IsUsingSystemShortDate()
 		{
-			string shortDatePattern = Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortDatePattern;
+			string shortDatePattern = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
 			string dateFormatString = GetDateFormatString();
 			return shortDatePattern == dateFormatString;
 		}
@@ -352,12 +353,17 @@ namespace OpenXmlTools
 				char c = any_thing_goes[i];
                 if (c == '-')
                 {
-                    // A minus sign directly after the exponent becomes the exponent's sign. Every
-                    // other minus, including a leading one, is skipped without failing the check.
+                    // A leading minus is skipped, and one directly after the exponent becomes the
+                    // exponent's sign. Any other minus, as in "555-1234", fails the check.
                     if (index != 0)
                     {
                         if (hasExpo && (expo_index + 1 == i))
                             expo_str += c.ToString();
+                        else
+                        {
+                            outcome = false;
+                            break;
+                        }
                     }
                 }
                 else if (c == '+' && expo_index + 1 == i)
@@ -460,9 +466,10 @@ namespace OpenXmlTools
 		{
 			get
 			{
-				// An explicit cell type in the file wins, and Boolean counts as numeric. Otherwise
-				// the type is inferred from the text and number format.
-				if (mCachedType.IsCached())
+				// An explicit cell type in the file wins, even over a type cached by the checks
+				// above, and Boolean counts as numeric. Otherwise the type is inferred from the
+				// text and number format; "n" is the attribute's default, so it is inferred too.
+				if (mCachedType.IsCached() && !mHasType)
 					return mCachedType.Value;
 
 				EnumCellType type = EnumCellType.CellTypeIndeterminate;
@@ -472,8 +479,9 @@ namespace OpenXmlTools
 					switch (mType)
 					{
 						case CellValues.Boolean:
-						case CellValues.Number:
 							type = EnumCellType.NumericCellType;
+							break;
+						case CellValues.Number:
 							break;
 						case CellValues.SharedString:
 						case CellValues.String:
@@ -524,7 +532,7 @@ namespace OpenXmlTools
 			if (mHasStyle)
 			{
 				uint numFmtId = mCommon.StyleSheet.GetCellFormat(mStyleIndex).NumFmtId;
-				if( mCommon.StyleSheet.NumberFormats.SectionsCount( numFmtId ) == SectionCount )
+				if( mCommon.StyleSheet.NumberFormats.SectionsCount( numFmtId ) > SectionZero )
 					return GetSectionFormat(numFmtId, SectionZero);
 				else
 					return GetSectionFormat(numFmtId, SectionPositive);
@@ -567,8 +575,8 @@ namespace OpenXmlTools
 		}
 		/// <summary>
 		/// Boolean cells report 0 decimals. Numeric cells count the placeholders after the first
-		/// dot of the positive section, e.g. "#,##0.00" matches ".00", which gives 2. Everything
-		/// else reports 2.
+		/// dot of the positive section, e.g. "#,##0.00" matches ".00", which gives 2, and a
+		/// section with placeholders but no dot, e.g. "#,##0", gives 0. Everything else reports 2.
 		/// </summary>
 		public int Precision
 		{
@@ -585,6 +593,8 @@ namespace OpenXmlTools
 						Match m_numbers = r_numbers.Match(section);
 						if (m_numbers.Success)
 							return m_numbers.Value.Length - 1;
+						if (Regex.IsMatch(section, "[#0?]"))
+							return 0;
 					}
 				}
 				return 2;

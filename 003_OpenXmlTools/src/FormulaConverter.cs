@@ -483,9 +483,10 @@ namespace OpenXmlTools
         #region references
 
         /// <summary>
-        /// Shifts each end of an A1 or A1:B2 reference so that the top-left of the copied range
-        /// becomes A1, then adds the shared formula's offset. For example, with the copy starting
-        /// at C3, D5 becomes B3. Dollar signs are stripped afterwards.
+        /// Adds the shared formula's offset to the relative parts of each end of an A1 or A1:B2
+        /// reference, then shifts every part so that the top-left of the copied range becomes A1.
+        /// For example, with the copy starting at C3, D5 and $D$5 become B3. Dollar signs are
+        /// stripped.
         /// </summary>
         public static string ConvertRange(string excelRange,
             RangeData copiedRange, int rowOffset, int colOffset)
@@ -500,32 +501,33 @@ namespace OpenXmlTools
             }
 
             //for each part of the range
-            //check if the rang has an offset or the copied cells are out of range
-            //if so, then adjust the formula reference
-            if (copiedRange.StartCol != 1 || copiedRange.StartRow != 1 || rowOffset != 0 || colOffset != 0)
+            //apply the offset, check if the copied cells are out of range
+            //then adjust the formula reference
+            for (int i = 0; i < splitExcelRange.Length; i++)
             {
-                for (int i = 0; i < splitExcelRange.Length; i++)
+                //convert the symbolic representation in an array of indexes
+                int row;
+                int col;
+                if (Utils.ReferenceToIndex(splitExcelRange[i], out row, out col))
                 {
-                    //convert the symbolic representation in an array of indexes
-                    int row;
-                    int col;
-                    if (Utils.ReferenceToIndex(splitExcelRange[i], out row, out col))
+                    // The shared formula's offset moves the relative parts only, as a fill does.
+                    splitExcelRange[i] = Utils.removeDollarSigns(Utils.offsetReference(splitExcelRange[i], rowOffset, colOffset));
+                    Utils.ReferenceToIndex(splitExcelRange[i], out row, out col);
+
+                    // A reference outside the copied block cannot be rebased, so conversion
+                    // fails.
+                    if (row < copiedRange.StartRow || row > copiedRange.EndRow ||
+                        col < copiedRange.StartCol || col > copiedRange.EndCol)
                     {
-                        // A reference outside the copied block cannot be rebased, so conversion
-                        // fails.
-                        if (row < copiedRange.StartRow || row > copiedRange.EndRow ||
-                            col < copiedRange.StartCol || col > copiedRange.EndCol)
-                        {
-                            throw new FormulaReferenceOutOfRangeException("formula reference out of bound");
-                        }
-                        
-                        /* adjust the references for the copied range and (optionally) offsets
-                         */
-                        splitExcelRange[i] = Utils.offsetReference(
-                            splitExcelRange[i],
-                            -copiedRange.StartRow + 1 + rowOffset,
-                            -copiedRange.StartCol + 1 + colOffset);
+                        throw new FormulaReferenceOutOfRangeException("formula reference out of bound");
                     }
+                    
+                    /* adjust the references for the copied range
+                     */
+                    splitExcelRange[i] = Utils.offsetReference(
+                        splitExcelRange[i],
+                        -copiedRange.StartRow + 1,
+                        -copiedRange.StartCol + 1);
                 }
             }
             

@@ -17,10 +17,9 @@ namespace OpenXmlTools
     public class SpreadsheetParserImpl : SpreadsheetParser
     {
         /// <summary>
-        /// Static, so an error from one parser instance stays visible through every instance until
-        /// another failure overwrites it; a successful Parse never clears it.
+        /// The last failure of this parser; a successful Parse does not clear it.
         /// </summary>
-        public static string mError = "NoError ";
+        public string mError = "NoError ";
         System.IO.Stream mStream = null;
         ExcelDataImpl mData = null;
         SpreadsheetDocument mDoc = null;
@@ -60,6 +59,8 @@ namespace OpenXmlTools
             bool retval = true;
             try
             {
+                // A stream and package left open by an earlier Parse are released first.
+                Close();
                 //
                 //load file in memory
                 //

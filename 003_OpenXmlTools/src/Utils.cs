@@ -86,7 +86,7 @@ namespace OpenXmlTools
         [Conditional("DEBUG")]
         public static void StreamToFile(Stream stream, string out_path)
         {
-            using (var fileStream = File.OpenWrite(out_path))
+            using (var fileStream = File.Create(out_path))
             {
                 var buffer = new byte[8 * 1024];
                 int len;
@@ -206,7 +206,7 @@ namespace OpenXmlTools
                     }
                     // A '$' that is not the first character marks the start of the row part, as in
                     // A$1.
-                    if (dollarCount == 2 || (dollarCount == 1 && index != 0) ||
+                    if (dollarCount == 2 || (c == '$' && index != 0) ||
                         (Char.IsNumber(c) && index < length))
                     {
                         string colLetters = reference.Substring(0, index);
