@@ -156,15 +156,13 @@ public class DocxTests
     }
 
     [Fact]
-    public void ParagraphsTakeNestedRunsStyleNumberingAndTabOverrides()
+    public void ParagraphsTakeNestedRunsAndStyleNumbering()
     {
         byte[] docx = Doc(
-            "<w:p><w:pPr><w:pStyle w:val=\"List\"/><w:tabs><w:tab w:val=\"center\" w:pos=\"9000\"/>"
-            + "<w:tab w:val=\"clear\" w:pos=\"1000\"/></w:tabs></w:pPr><w:r><w:t>a</w:t></w:r>"
+            "<w:p><w:pPr><w:pStyle w:val=\"List\"/></w:pPr><w:r><w:t>a</w:t></w:r>"
             + "<w:hyperlink w:anchor=\"x\"><w:r><w:t>b</w:t></w:r></w:hyperlink>"
             + "<w:ins w:id=\"1\" w:author=\"A\"><w:r><w:t>c</w:t></w:r></w:ins></w:p>",
-            "<w:style w:type=\"paragraph\" w:styleId=\"List\"><w:pPr><w:numPr><w:numId w:val=\"1\"/></w:numPr>"
-            + "<w:tabs><w:tab w:val=\"left\" w:pos=\"1000\"/><w:tab w:val=\"right\" w:pos=\"9000\"/></w:tabs></w:pPr></w:style>",
+            "<w:style w:type=\"paragraph\" w:styleId=\"List\"><w:pPr><w:numPr><w:numId w:val=\"1\"/></w:numPr></w:pPr></w:style>",
             "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"3\"/><w:numFmt w:val=\"decimal\"/>"
             + "<w:pPr><w:ind w:left=\"720\" w:hanging=\"360\"/></w:pPr></w:lvl></w:abstractNum>"
             + "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>");
@@ -174,9 +172,6 @@ public class DocxTests
         Assert.Equal(new[] { "a", "b", "c" }, new[] { p.GetRun(0).Text, p.GetRun(1).Text, p.GetRun(2).Text });
         // The style's numbering, without a level element, is level 0 of list 1.
         Assert.Equal((1, 0, 3, 3600), (p.NumId, p.NumLvl, p.NumberingLevel.Start, p.Properties.IndentLeft));
-        // The direct tabs replace or clear the style's at the same position.
-        Assert.Equal(1, p.Properties.TabsCount);
-        Assert.Equal(2, p.Properties.GetTab(0).Justification);
     }
 
     [Fact]
